@@ -1,0 +1,30 @@
+using MetroFramework;
+using System;
+using System.Windows.Forms;
+
+namespace cnc_ftp
+{
+    static class Program
+    {
+        private static Form1 _from;
+
+        public static Form1 GetForm { get { return _from; } }
+
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            if (!Util.isInstallSCADA())
+            {
+                MessageBox.Show("Please install WebAccess(Node) first!");
+                return;
+            }
+
+            Application.Run(_from = new Form1());
+        }
+    }
+}

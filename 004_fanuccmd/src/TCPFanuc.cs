@@ -1,0 +1,126 @@
+using System;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+
+namespace fanuc_cmd
+{
+    /// <summary>
+    /// Opens one TCP connection per request. The response is read until the socket has no more data
+    /// available.
+    /// </summary>
+    public class TCPFanuc
+    {
+
+        private void sendMsg(string msg, TcpClient tmpTcpClient)
+        {
+            NetworkStream stm = tmpTcpClient.GetStream();
+            if (stm.CanWrite)
+            {
+                // The request is encoded with the system ANSI code page, but the reply is decoded
+                // as UTF-8. Non-ASCII names can differ between the two.
+                byte[] ba = Encoding.Default.GetBytes(msg);
+                stm.Write(ba, 0, ba.Length);
+            }
+        }
+
+        private string receiveMsg(TcpClient tmpTcpClient)
+        {
+            string resultString = string.Empty;
+            int apBab = 0;
+            byte[] ba = new byte[tmpTcpClient.ReceiveBufferSize];
+
+            NetworkStream tmpNS = tmpTcpClient.GetStream();
+            if (tmpNS.CanRead)
+            {
+                // Reading stops as soon as DataAvailable is false, so a reply that arrives in
+                // delayed pieces can be cut short. A multi-byte UTF-8 character split across reads
+                // decodes incorrectly.
+                do
+                {
+                    apBab = tmpNS.Read(ba, 0, tmpTcpClient.ReceiveBufferSize);
+                    resultString += Encoding.UTF8.GetString(ba, 0, apBab);
+
+                } while (tmpNS.DataAvailable);
+            }
+            return resultString;
+        }
+
+        public TCPFanucInstance NewInstance(FanucConfig config)
+        {
+            var ins = new TCPFanucInstance(sendMsg, receiveMsg, config);
+            return ins;
+        }
+
+        public string GetResponse(string reqxml, FanucConfig config)
+        {
+            string result = "";
+            // IPAddress.Parse throws if config.IP is null or a hostname. Callers catch this as an
+            // operation failure.
+            IPEndPoint ipp = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(config.IP), config.Port);
+
+            TcpClient tmpTcpClient = new TcpClient();
+            // Connect throws on failure, so the else branch is reached only if Connected is false
+            // after a successful Connect.
+            tmpTcpClient.Connect(ipp);
+            if (tmpTcpClient.Connected)
+            {
+                sendMsg(reqxml, tmpTcpClient);
+                result = receiveMsg(tmpTcpClient);
+            }
+            else
+            {
+                tmpTcpClient.Close();
+                throw new Exception("Cannot connect to " + config.Host);
+            }
+            tmpTcpClient.Close();
+            return result;
+        }
+
+
+        /// <summary>
+        /// Keeps one connection open for several requests. Dispose closes it.
+        /// </summary>
+        public class TCPFanucInstance : IDisposable
+        {
+            private TcpClient _tcpClient;
+            private Action<string, TcpClient> _sendMsg;
+            private Func<TcpClient, string> _receiveMsg;
+            private string _host = "";
+            public TCPFanucInstance(Action<string, TcpClient> sendMsg, Func<TcpClient, string> receiveMsg, FanucConfig config)
+            {
+                IPEndPoint ipp = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(config.IP), config.Port);
+                _tcpClient = new TcpClient();
+                _tcpClient.Connect(ipp);
+                _sendMsg = sendMsg;
+                _receiveMsg = receiveMsg;
+                _host = config.Host;
+            }
+
+            public string GetResponse(string reqxml)
+            {
+                string result = "";
+
+                if (_tcpClient.Connected)
+                {
+                    _sendMsg(reqxml, _tcpClient);
+                    result = _receiveMsg(_tcpClient);
+                }
+                else
+                {
+                    throw new Exception("Cannot connect to " + _host);
+                }
+                return result;
+
+            }
+
+            public void Dispose()
+            {
+                if (_tcpClient != null)
+                {
+                    _tcpClient.Close();
+                }
+            }
+        }
+    }
+}
