@@ -10,7 +10,7 @@ using Xunit;
 namespace tests
 {
     /// <summary>
-    /// Starts the peers the programs talk to (the CNC gateway stand-in, ...) on loopback ports
+    /// Starts the peers the programs talk to (the CNC gateway stand-in, the FOCAS stand-in's memory folder, ...) on loopback ports
     /// and points the SCADA-node check at a copy of its registry stand-in. The tools run as
     /// cnc_ftp runs them: by exe name from the output folder.
     /// </summary>
@@ -28,6 +28,8 @@ namespace tests
             CopyDir(Path.Combine(Repo, "stubs", "registry"), Path.Combine(Work, "registry"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Work, "registry"));
             Directory.CreateDirectory(Path.Combine(Work, "gateway", "CNC_MEM"));
+            Directory.CreateDirectory(Path.Combine(Work, "focas", "CNC_MEM", "USER"));
+            Environment.SetEnvironmentVariable("FOCAS_MEMORY", Path.Combine(Work, "focas"));
             Serve(GatewayPort, "stubs/cnc_gateway.py --port " + GatewayPort + " --root \"" + Path.Combine(Work, "gateway") + "\"");
         }
 
@@ -51,9 +53,11 @@ namespace tests
         /// <summary>
         /// Runs a tool and returns its one JSON line, parsed.
         /// </summary>
-        public static Dictionary<string, object> Run(string exe, string arguments)
+        public static Dictionary<string, object> Run(string exe, string arguments, string envName = null, string envValue = null)
         {
-            var p = Process.Start(new ProcessStartInfo(exe, arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Bin });
+            var info = new ProcessStartInfo(exe, arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Bin };
+            if (envName != null) info.EnvironmentVariables[envName] = envValue;
+            var p = Process.Start(info);
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(output);

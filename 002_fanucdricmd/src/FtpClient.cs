@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using fanuc_cmd;
 
 namespace fanuc_dri_cmd
 {

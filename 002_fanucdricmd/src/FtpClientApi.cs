@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using fanuc_cmd;
 
 namespace fanuc_dri_cmd
 {

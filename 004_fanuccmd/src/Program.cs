@@ -14,7 +14,7 @@ namespace fanuc_cmd
     /// <summary>
     /// Entry point. Output is one JSON line per run, and errors go to the log.
     /// </summary>
-    static class Program
+    public static class Program
     {
         [DllImport("kernel32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -317,7 +317,7 @@ namespace fanuc_cmd
         /// <summary>
         /// Help is shown in a message box and logged, not written to the console.
         /// </summary>
-        static void ShowHelp(OptionSet p)
+        public static void ShowHelp(OptionSet p)
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {
