@@ -10,7 +10,7 @@ using Xunit;
 namespace tests
 {
     /// <summary>
-    /// Starts the peers the programs talk to (the CNC gateway stand-in, the FOCAS stand-in's memory folder, ...) on loopback ports
+    /// Starts the peers the programs talk to (the CNC gateway stand-in, the FOCAS stand-in's memory folder, pyftpdlib over FTP and over FTP with TLS) on loopback ports
     /// and points the SCADA-node check at a copy of its registry stand-in. The tools run as
     /// cnc_ftp runs them: by exe name from the output folder.
     /// </summary>
@@ -20,6 +20,8 @@ namespace tests
         public static readonly string Repo = Path.GetFullPath(Path.Combine(Bin, ".."));
         public readonly string Work = Path.Combine(Path.GetTempPath(), "cnc_tests_" + Guid.NewGuid().ToString("N"));
         public const int GatewayPort = 19701;
+        public const int FtpPort = 12121;
+        public const int FtpsPort = 12990;
         private readonly List<Process> _servers = new List<Process>();
 
         public Peers()
@@ -30,6 +32,13 @@ namespace tests
             Directory.CreateDirectory(Path.Combine(Work, "gateway", "CNC_MEM"));
             Directory.CreateDirectory(Path.Combine(Work, "focas", "CNC_MEM", "USER"));
             Environment.SetEnvironmentVariable("FOCAS_MEMORY", Path.Combine(Work, "focas"));
+            Directory.CreateDirectory(Path.Combine(Work, "ftp"));
+            Serve(FtpPort, "-m pyftpdlib -p " + FtpPort + " -w -u user -P pass -d \"" + Path.Combine(Work, "ftp") + "\"");
+            // ftp_cmd -s trusts only known certificates: make one and add it to Mono's store.
+            var cert = Path.Combine(Work, "cert.pem");
+            Exec("openssl", "req -x509 -nodes -newkey rsa:2048 -days 2 -subj /CN=127.0.0.1/O=cnc_tests_" + Guid.NewGuid().ToString("N") + " -keyout \"" + cert + "\" -out \"" + cert + "\"");
+            Exec("cert-sync", "--quiet --user \"" + cert + "\"");
+            Serve(FtpsPort, "tests/ftps_server.py " + FtpsPort + " \"" + Path.Combine(Work, "ftp") + "\" user pass \"" + cert + "\"");
             Serve(GatewayPort, "stubs/cnc_gateway.py --port " + GatewayPort + " --root \"" + Path.Combine(Work, "gateway") + "\"");
         }
 
@@ -48,6 +57,13 @@ namespace tests
                 catch (SocketException) { Thread.Sleep(100); }
             }
             throw new Exception("peer did not start: " + arguments);
+        }
+
+        public static void Exec(string file, string arguments)
+        {
+            var p = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true });
+            p.StandardError.ReadToEnd();
+            p.WaitForExit();
         }
 
         /// <summary>
