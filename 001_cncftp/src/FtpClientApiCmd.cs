@@ -25,7 +25,7 @@ namespace cnc_ftp
                                    @"runtime_cmd.exe -t 3",
                                    @"runtime_cmd.exe -t 4",
                                    @"fanuc_dri_cmd.exe",
-                                   @"cnc_sftp.exe" };
+                                   @"ftp_cmd.exe" };
         private string[] _descri = { @"FTP",
                                    @"CNC Runtime Fanuc",
                                    @"CNC Runtime Mitsubishi",
@@ -107,6 +107,9 @@ namespace cnc_ftp
         public void connect(ConnectRequest req)
         {
             _conn = req;
+            // The runtime and FANUC sites have no user; the tools log in as ftp_cmd does then.
+            if (_conn != null && string.IsNullOrEmpty(_conn.username))
+                _conn.username = "anonymous";
             if (_conn != null && !string.IsNullOrEmpty(_conn.host) && !string.IsNullOrEmpty(_conn.username))
                 connectState = FtpConnectState.Connected;
         }

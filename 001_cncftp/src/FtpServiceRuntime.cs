@@ -9,6 +9,7 @@ using System.ServiceModel.Web;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
+using ftp_cmd;
 
 namespace cnc_ftp
 {

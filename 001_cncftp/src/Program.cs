@@ -23,6 +23,11 @@ namespace cnc_ftp
                 MessageBox.Show("Please install WebAccess(Node) first!");
                 return;
             }
+            // An address given, such as http://127.0.0.1:8733/ftp, starts the REST service there.
+            if (args.Length > 0)
+            {
+                FTPService.Instance.Start(args[0]);
+            }
 
             Application.Run(_from = new Form1());
         }

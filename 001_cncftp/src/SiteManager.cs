@@ -9,6 +9,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Web.Script.Serialization;
 using MetroFramework;
+using ftp_cmd;
 
 namespace cnc_ftp
 {
