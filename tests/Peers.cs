@@ -33,12 +33,12 @@ namespace tests
             Directory.CreateDirectory(Path.Combine(Work, "focas", "CNC_MEM", "USER"));
             Environment.SetEnvironmentVariable("FOCAS_MEMORY", Path.Combine(Work, "focas"));
             Directory.CreateDirectory(Path.Combine(Work, "ftp"));
-            Serve(FtpPort, "-m pyftpdlib -p " + FtpPort + " -w -u user -P pass -d \"" + Path.Combine(Work, "ftp") + "\"");
+            Serve(FtpPort, "tests/ftp_server.py " + FtpPort + " \"" + Path.Combine(Work, "ftp") + "\" user pass");
             // ftp_cmd -s trusts only known certificates: make one and add it to Mono's store.
             var cert = Path.Combine(Work, "cert.pem");
             Exec("openssl", "req -x509 -nodes -newkey rsa:2048 -days 2 -subj /CN=127.0.0.1/O=cnc_tests_" + Guid.NewGuid().ToString("N") + " -keyout \"" + cert + "\" -out \"" + cert + "\"");
             Exec("cert-sync", "--quiet --user \"" + cert + "\"");
-            Serve(FtpsPort, "tests/ftps_server.py " + FtpsPort + " \"" + Path.Combine(Work, "ftp") + "\" user pass \"" + cert + "\"");
+            Serve(FtpsPort, "tests/ftp_server.py " + FtpsPort + " \"" + Path.Combine(Work, "ftp") + "\" user pass \"" + cert + "\"");
             Serve(GatewayPort, "stubs/cnc_gateway.py --port " + GatewayPort + " --root \"" + Path.Combine(Work, "gateway") + "\"");
         }
 
