@@ -90,6 +90,32 @@ namespace tests
         }
 
         [Fact]
+        public void NegativeTypeFallsBackToTheFirstDevice()
+        {
+            File.WriteAllText(Path.Combine(Memory("negative"), "O4000"), "O4000\n");
+            Assert.Equal(new object[] { "O4000" }, Peers.Run("runtime_cmd.exe", "-t -1 " + Conn + "-l \"/negative\"")["fileList"]);
+        }
+
+        [Fact]
+        public void ComparesTwoLocalFilesLineByLine()
+        {
+            var a = _peers.Path2("a.nc");
+            var b = _peers.Path2("b.nc");
+            File.WriteAllText(a, "O1\nG01 X10\nM30\n");
+            File.WriteAllText(b, "O1\nG01 X20\nM30\nM02\n");
+
+            var res = Peers.Run("runtime_cmd.exe", "-p \"" + a + "," + b + "\"");
+            Assert.False((bool)res["err"]);
+            Assert.Equal(new object[] { 2, 4 }, res["diffLines"]);
+            Assert.Empty((System.Collections.IEnumerable)Peers.Run("runtime_cmd.exe", "-p \"" + a + "," + a + "\"")["diffLines"]);
+            Assert.Equal("(compareTwoFiles) wrong parameters :" + a, Peers.Run("runtime_cmd.exe", "-p \"" + a + "\"")["errMessage"]);
+
+            var missing = Peers.Run("runtime_cmd.exe", "-p \"" + a + "," + _peers.Path2("none.nc") + "\"");
+            Assert.True((bool)missing["err"]);
+            Assert.Contains("none.nc", (string)missing["errMessage"]);
+        }
+
+        [Fact]
         public void UploadWithOnePartIsRefused()
         {
             var res = Peers.Run("runtime_cmd.exe", "-t 0 " + Conn + "-u \"/only/one\"");

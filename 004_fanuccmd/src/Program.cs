@@ -46,8 +46,7 @@ namespace fanuc_cmd
             List<string> ignorePara = new List<string>();
             string defaultRootPath = "";
 
-            // Only the part of -c after '@' is used, as host:port. -s is collected and ignored,
-            // and -p sets an action that the switch below doesn't handle.
+            // Only the part of -c after '@' is used, as host:port. -s is collected and ignored.
             OptionSet cmdParser = new OptionSet() {
                 { "a|root=", "default root path", v => defaultRootPath = v },
                 { "t|type=", "runtime device type",v=> type=int.Parse( v) },
@@ -113,8 +112,8 @@ namespace fanuc_cmd
 
             var config = new FanucConfig();
 
-            // Only the upper bound is checked. A negative -t throws IndexOutOfRangeException here.
-            if (type >= DEFALT_ROOT_PATH.Length)
+            // A -t outside the list falls back to the first device.
+            if (type < 0 || type >= DEFALT_ROOT_PATH.Length)
             {
                 type = 0;
             }
@@ -305,7 +304,38 @@ namespace fanuc_cmd
                         }
                     }
                     break;
-                // None and compareTwoFiles print nothing.
+                case FtpClientApiType.compareTwoFiles:
+                    {
+                        var fps = para.Split(new char[] { ',' });
+                        if (fps.Length < 2)
+                        {
+                            var msg = "(compareTwoFiles) wrong parameters :" + para;
+                            WaLogger.Instance.Error(msg);
+                            Util.ConsoleWrite(jser.Serialize(new BaseResponse() { err = true, errMessage = msg }));
+                        }
+                        else
+                        {
+                            var res = new CompareResponse();
+                            try
+                            {
+                                // Lines are numbered from 1; a line only the longer file has differs.
+                                var lines1 = File.ReadAllLines(fps[0].Trim());
+                                var lines2 = File.ReadAllLines(fps[1].Trim());
+                                res.diffLines = Enumerable.Range(0, Math.Max(lines1.Length, lines2.Length))
+                                    .Where(i => i >= lines1.Length || i >= lines2.Length || lines1[i] != lines2[i])
+                                    .Select(i => i + 1).ToArray();
+                            }
+                            catch (Exception e)
+                            {
+                                WaLogger.Instance.Error(e.Message);
+                                res.err = true;
+                                res.errMessage = e.Message;
+                            }
+                            Util.ConsoleWrite(jser.Serialize(res));
+                        }
+                    }
+                    break;
+                // None prints nothing.
                 default:
 
 
