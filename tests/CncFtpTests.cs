@@ -157,9 +157,16 @@ namespace tests
                 Click(manager, "NewSite_Click");
                 Assert.Single(sites);
                 Assert.Equal("127.0.0.1", sites[0].Host);
+                AnswerPrompt("lathe");
+                Click(manager, "NewSite_Click");
+                AnswerPrompt("mill");
+                Click(manager, "RenameSite_Click");
+                Assert.Equal(new[] { "mill", "lathe" }, sites.Select(s => s.Name));
 
+                Field<TextBox>(manager, "Password").Text = "secret";
+                Click(manager, "Password_Leave");
                 Field<ComboBox>(manager, "Protocol").SelectedIndex = (int)FtpConnectInfo.Protocol.RT_Heidenhain_iTNC530;
-                Assert.Equal(@"TNC:\demo\", sites[0].RootPath);
+                Assert.Equal(@"TNC:\demo\", sites[1].RootPath);
                 Assert.Equal(@"TNC:\demo\", Field<TextBox>(manager, "RootPath").Text);
 
                 Click(manager, "metroButton5_Click");
@@ -167,9 +174,12 @@ namespace tests
             Assert.Equal("127.0.0.1:21", handedOn.host);
             Assert.Equal((int)FtpConnectInfo.Protocol.RT_Heidenhain_iTNC530, handedOn.protocol);
             Assert.Equal(@"TNC:\demo\", handedOn.rootPath);
+            Assert.DoesNotContain("secret", File.ReadAllText(settings));
             using (var manager = new SiteManager(null))
             {
-                Assert.Equal("mill", Field<List<FtpConnectInfo>>(manager, "_myConnects").Single().Name);
+                var saved = Field<List<FtpConnectInfo>>(manager, "_myConnects");
+                Assert.Equal(new[] { "mill", "lathe" }, saved.Select(s => s.Name));
+                Assert.Equal("secret", saved[1].Password);
             }
             File.Delete(settings);
         }

@@ -6,6 +6,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using System.Web.Script.Serialization;
 using MetroFramework;
@@ -60,11 +62,12 @@ namespace cnc_ftp
             _connect = connect;
             _myConnects = new List<FtpConnectInfo>();
 
+            // Set before any site is listed, so its change event finds no selected site to reset.
+            Protocol.SelectedIndex = 0;
             // Load before refreshing, so the list view is built from the saved sites. Refreshing
             // selects the last site, which raises _onSelectedSite.
             _loadConnectSettingsFromFile();
             _refreshSiteList();
-            Protocol.SelectedIndex = 0;
             SiteList.MultiSelect = false;
             Password.UseSystemPasswordChar = PasswordPropertyTextAttribute.Yes.Password;
 
@@ -86,6 +89,10 @@ namespace cnc_ftp
                 {
                     JavaScriptSerializer ser = new JavaScriptSerializer();
                     _myConnects = ser.Deserialize<List<FtpConnectInfo>>(File.ReadAllText(settingsFile));
+                    foreach (var info in _myConnects ?? new List<FtpConnectInfo>())
+                    {
+                        info.Password = _unprotect(info.Password);
+                    }
                 }
             }
             catch (Exception ex)
@@ -101,6 +108,32 @@ namespace cnc_ftp
                 {
                     _myConnects = new List<FtpConnectInfo>();
                 }
+            }
+        }
+
+        /// <summary>
+        /// connections.json keeps each password encrypted for the current Windows user.
+        /// </summary>
+        static string _protect(string password)
+        {
+            if (string.IsNullOrEmpty(password))
+                return password;
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// A password that does not decrypt, as in a file saved before passwords were encrypted, is
+        /// taken as it stands.
+        /// </summary>
+        static string _unprotect(string password)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return password;
             }
         }
 
@@ -160,6 +193,9 @@ namespace cnc_ftp
 
                 if (info != null)
                 {
+                    // Shown before the protocol changes, so DefaultRootPath does not take the
+                    // previous site's path from the box.
+                    RootPath.Text = info.RootPath;
                     // The combo index and the FtpConnectInfo.Protocol enum value are used
                     // interchangeably. The combo item order must match the enum order.
                     Protocol.SelectedIndex = (int)info.ConnectMode;
@@ -167,7 +203,6 @@ namespace cnc_ftp
                     Port.Text = info.Port.ToString();
                     User.Text = info.User;
                     Password.Text = info.Password;
-                    RootPath.Text = info.RootPath;
                 }
                 else
                 {
@@ -215,7 +250,8 @@ namespace cnc_ftp
                 if (!string.IsNullOrEmpty(info.Name) && info.Name.Trim().Length > 0)
                 {
                     string siteName = Prompt.ShowDialog("Please input site name: ", "Rename Site");
-                    if (!string.IsNullOrEmpty(siteName) && siteName.Length > 0)
+                    if (!string.IsNullOrEmpty(siteName) && siteName.Length > 0 &&
+                        !_myConnects.Any(a => a.Name == siteName))
                     {
                         info.Name = siteName;
                         _refreshSiteList();
@@ -512,9 +548,9 @@ namespace cnc_ftp
         }
 
         /// <summary>
-        /// Writes the whole list as JSON beside the executable, overwriting any earlier file. The
-        /// form closes only after a successful write. On failure the error is logged and the dialog
-        /// stays open.
+        /// Writes the whole list as JSON beside the executable, overwriting any earlier file, with
+        /// the passwords encrypted in a copy of the list. The form closes only after a successful
+        /// write. On failure the error is logged and the dialog stays open.
         /// </summary>
         private void metroButton6_Click(object sender, EventArgs e)
         {
@@ -523,7 +559,9 @@ namespace cnc_ftp
                 string settingsFile = AppDomain.CurrentDomain.BaseDirectory + "connections.json";
 
                 JavaScriptSerializer ser = new JavaScriptSerializer();
-                File.WriteAllText(settingsFile, ser.Serialize(_myConnects));
+                List<FtpConnectInfo> saved = ser.Deserialize<List<FtpConnectInfo>>(ser.Serialize(_myConnects));
+                saved.ForEach(info => info.Password = _protect(info.Password));
+                File.WriteAllText(settingsFile, ser.Serialize(saved));
                 this.Close();
             }
             catch (Exception ex)
