@@ -6,7 +6,6 @@ namespace tests
 {
     /// <summary>
     /// FTPService's operations as its host calls them, through IFTPService, against pyftpdlib.
-    /// FTPService takes names only from listing lines owned by user and group ftp.
     /// </summary>
     [Collection("peers")]
     public class FtpServiceTests
@@ -37,7 +36,6 @@ namespace tests
             Assert.False(_service.uploadFile(new UpDownRequest() { connectID = id, localFile = local, remoteFile = "svc/a b.nc" }).Result.err);
             Assert.Equal("File not exist", _service.uploadFile(new UpDownRequest() { connectID = id, localFile = local + ".none", remoteFile = "svc/x.nc" }).Result.errMessage);
 
-            Peers.Exec("chown", "-R ftp:ftp \"" + _peers.Path2("ftp", "svc") + "\"");
             var list = _service.fileOrDirList(new DirRequest() { connectID = id, directory = "svc" }).Result;
             Assert.False(list.err);
             Assert.Equal(new[] { "a b.nc" }, list.fileList);

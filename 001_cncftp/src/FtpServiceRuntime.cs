@@ -259,9 +259,11 @@ namespace cnc_ftp
                                         int fieldCounter = 0;
                                         for (int j = 0; j < fieldArr.Length; j++ )
                                         {
-                                            if ("ftp" == fieldArr[j])
+                                            // The group is a listing line's fourth field; the size,
+                                            // the date and then the name follow it.
+                                            if (fieldArr[j].Length > 0)
                                                 markCounter++;
-                                            if (markCounter >= 2)
+                                            if (markCounter >= 4)
                                             {
                                                 if (fieldArr[j].Length > 0 && fieldCounter <= 5)
                                                     fieldCounter++;
