@@ -112,6 +112,8 @@ namespace cnc_ftp
                 _conn.username = "anonymous";
             if (_conn != null && !string.IsNullOrEmpty(_conn.host) && !string.IsNullOrEmpty(_conn.username))
                 connectState = FtpConnectState.Connected;
+            else
+                connectState = FtpConnectState.Disconnected;
         }
 
         public void disconnect() {
@@ -172,6 +174,7 @@ namespace cnc_ftp
                 r += sr.ReadLine();
             }
             p.WaitForExit();
+            p.Dispose();
             var s = new JavaScriptSerializer();
             try
             {
@@ -227,6 +230,7 @@ namespace cnc_ftp
                 r += sr.ReadLine();
             }
             p.WaitForExit();
+            p.Dispose();
             var s = new JavaScriptSerializer();
             try
             {
@@ -280,6 +284,7 @@ namespace cnc_ftp
                 r += sr.ReadLine();
             }
             p.WaitForExit();
+            p.Dispose();
             var s = new JavaScriptSerializer();
             try
             {
@@ -334,6 +339,7 @@ namespace cnc_ftp
                 r += sr.ReadLine();
             }
             p.WaitForExit();
+            p.Dispose();
             var s = new JavaScriptSerializer();
             try
             {
@@ -387,6 +393,7 @@ namespace cnc_ftp
                 r += sr.ReadLine();
             }
             p.WaitForExit();
+            p.Dispose();
             var s = new JavaScriptSerializer();
             try
             {
@@ -440,6 +447,7 @@ namespace cnc_ftp
                 r += sr.ReadLine();
             }
             p.WaitForExit();
+            p.Dispose();
             var s = new JavaScriptSerializer();
             try
             {
@@ -493,6 +501,7 @@ namespace cnc_ftp
                 r += sr.ReadLine();
             }
             p.WaitForExit();
+            p.Dispose();
             var s = new JavaScriptSerializer();
             try
             {
