@@ -71,6 +71,24 @@ namespace tests
         }
 
         [Fact]
+        public void TheClientReadsATimestampAndSendsNoMissingFile()
+        {
+            var served = _peers.Path2("ftp", "stamp.nc");
+            File.WriteAllText(served, "O2\nM30\n");
+            File.SetLastWriteTimeUtc(served, new System.DateTime(2025, 1, 2, 3, 4, 5));
+            using (var ftp = new FtpClient(new FtpClientConf() { host = "ftp://127.0.0.1:" + Peers.FtpPort, user = "user", pass = "pass" }))
+            {
+                Assert.Equal(new System.DateTime(2025, 1, 2, 3, 4, 5), System.DateTime.Parse(ftp.getFileCreatedDateTime("stamp.nc")));
+                Assert.True(ftp.isLastOperationOk);
+
+                ftp.upload("stamp.nc", _peers.Path2("missing.nc"));
+                Assert.False(ftp.isLastOperationOk);
+            }
+            Assert.False(File.Exists(_peers.Path2("missing.nc")));
+            Assert.Equal("O2\nM30\n", File.ReadAllText(served));
+        }
+
+        [Fact]
         public void MalformedArgumentsAreRefused()
         {
             Assert.Equal("(rename) wrong parameters :one", Peers.Run("ftp_cmd.exe", Ftp(false, "-r \"one\""))["errMessage"]);

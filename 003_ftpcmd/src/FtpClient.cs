@@ -132,9 +132,9 @@ namespace ftp_cmd
                 // Read returns 0 only at the end of the stream, so the loop copies until the
                 // server closes the data connection. Each pass moves at most bufferSize bytes, for
                 // example 2048.
-                int bytesRead = ftpStream.Read(byteBuffer, 0, bufferSize);
                 try
                 {
+                    int bytesRead = ftpStream.Read(byteBuffer, 0, bufferSize);
                     while (bytesRead > 0)
                     {
                         localFileStream.Write(byteBuffer, 0, bytesRead);
@@ -171,12 +171,12 @@ namespace ftp_cmd
                 ftpRequest.Method = WebRequestMethods.Ftp.UploadFile;
                 ftpRequest.Timeout = _requestTimeout;
                 ftpRequest.EnableSsl = _useSSL;
-                // For an upload, the request stream is opened first and the response is never
-                // read. Closing ftpStream is what completes the transfer.
+                // The local file is opened first, so a missing one fails before the server is asked
+                // to store anything. Bytes are read from the start until Read returns 0.
+                FileStream localFileStream = new FileStream(localFile, FileMode.Open);
+                // For an upload, the response is never read. Closing ftpStream is what completes
+                // the transfer.
                 ftpStream = ftpRequest.GetRequestStream();
-                // OpenOrCreate never truncates. Bytes are read from the start until Read returns
-                // 0.
-                FileStream localFileStream = new FileStream(localFile, FileMode.OpenOrCreate);
                 //将文件以字节序列写入本地文件中
                 byte[] byteBuffer = new byte[bufferSize];
                 int bytesSent = localFileStream.Read(byteBuffer, 0, bufferSize);
@@ -324,10 +324,10 @@ namespace ftp_cmd
                 ftpRequest.EnableSsl = _useSSL;
                 ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
                 ftpStream = ftpResponse.GetResponseStream();
-                // ReadToEnd returns the raw reply text. The caller receives it unparsed.
+                // The reply's timestamp is in LastModified; the data stream carries nothing.
                 StreamReader ftpReader = new StreamReader(ftpStream);
                 string fileInfo = null;
-                try { fileInfo = ftpReader.ReadToEnd(); }
+                try { fileInfo = ftpResponse.LastModified.ToString(); }
                 catch (Exception ex) { isLastOperationOk = false; lastExceptMsg = ex.ToString(); WaLogger.Instance.Error(ex.ToString()); }
                 ftpReader.Close();
                 ftpStream.Close();
@@ -394,8 +394,8 @@ namespace ftp_cmd
                 ftpStream = ftpResponse.GetResponseStream();
                 StreamReader ftpReader = new StreamReader(ftpStream);
                 string fileInfo = null;
-                // The Peek guard leaves fileInfo null when the stream is empty.
-                try { while (ftpReader.Peek() != -1) { fileInfo = ftpReader.ReadToEnd(); } }
+                // The reply's size is in ContentLength; the data stream carries nothing.
+                try { fileInfo = ftpResponse.ContentLength.ToString(); }
                 catch (Exception ex) { isLastOperationOk = false; lastExceptMsg = ex.ToString(); WaLogger.Instance.Error(ex.ToString()); }
                 ftpReader.Close();
                 ftpStream.Close();

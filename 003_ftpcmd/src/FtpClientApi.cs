@@ -144,9 +144,8 @@ namespace ftp_cmd
                 {
                     using (IFTPClient ftp = _GetFtpClient(req.isSFTP, req.getConf()))
                     {
-                        // The file's existence is checked before connecting, which is faster than
-                        // letting FileMode.OpenOrCreate in upload create an empty file and send
-                        // it.
+                        // The file's existence is checked before connecting, so a missing file is
+                        // answered "File not exist".
                         if (!File.Exists(req.localFile))
                         {
                             resp.err = true;
