@@ -38,22 +38,35 @@ namespace tests
             Assert.Equal(new object[] { "SUB" }, res["direcList"]);
         }
 
+        /// <summary>
+        /// With backslash paths and XML marks in the text, as a program from Windows has them;
+        /// cnc_ftp's tests take the slash paths.
+        /// </summary>
         [Fact]
         public void UploadsDownloadsAndDeletesAProgram()
         {
             var dir = Memory("updown");
             var local = _peers.Path2("O2000.nc");
-            File.WriteAllText(local, "O2000\nG01 X10\nM30\n");
+            File.WriteAllText(local, "O2000 (A&B, R<5)\nG01 X10\nM30\n");
 
-            Assert.False((bool)Peers.Run("runtime_cmd.exe", "-t 0 " + Conn + "-u \"" + local + ",/updown/O2000\"")["err"]);
-            Assert.Equal("O2000\nG01 X10\nM30\n", File.ReadAllText(Path.Combine(dir, "O2000")));
+            Assert.False((bool)Peers.Run("runtime_cmd.exe", "-t 0 " + Conn + "-u \"" + local + ",\\updown\\O2000\"")["err"]);
+            Assert.Equal("O2000 (A&B, R<5)\nG01 X10\nM30\n", File.ReadAllText(Path.Combine(dir, "O2000")));
 
             var copy = _peers.Path2("down", "O2000");
-            Assert.False((bool)Peers.Run("runtime_cmd.exe", "-t 0 " + Conn + "-x \"" + copy + ",/updown/O2000\"")["err"]);
-            Assert.Equal("O2000\nG01 X10\nM30\n", File.ReadAllText(copy));
+            Assert.False((bool)Peers.Run("runtime_cmd.exe", "-t 0 " + Conn + "-x \"" + copy + ",\\updown\\O2000\"")["err"]);
+            Assert.Equal("O2000 (A&B, R<5)\nG01 X10\nM30\n", File.ReadAllText(copy));
 
-            Assert.False((bool)Peers.Run("runtime_cmd.exe", "-t 0 " + Conn + "-d \"/updown/O2000\"")["err"]);
+            Assert.False((bool)Peers.Run("runtime_cmd.exe", "-t 0 " + Conn + "-d \"\\updown\\O2000\"")["err"]);
             Assert.False(File.Exists(Path.Combine(dir, "O2000")));
+        }
+
+        [Fact]
+        public void AHostWithoutAPortIsReachedOnTheDefaultPort()
+        {
+            var config = new fanuc_cmd.FanucConfig();
+            config.SetHost("127.0.0.2");
+            Assert.Equal("127.0.0.2", config.IP);
+            Assert.Equal(9701, config.Port);
         }
 
         [Fact]

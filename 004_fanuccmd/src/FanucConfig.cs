@@ -56,9 +56,10 @@ namespace fanuc_cmd
                 Port = 9701;
                 int resPort = Port;
                 string[] hostPort = host.Split(new char[] { ':' });
+                // A host without a port part is reached on the default port.
+                IP = hostPort[0].Trim();
                 if (hostPort.Length > 1)
                 {
-                    IP = hostPort[0].Trim();
                     if (int.TryParse(hostPort[1].Trim(), out resPort))
                     {
                         Port = resPort;

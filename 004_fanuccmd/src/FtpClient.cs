@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security;
 using System.Xml;
 
 namespace fanuc_cmd
@@ -103,20 +104,18 @@ namespace fanuc_cmd
                 string localDir = lp >= 0 ? localFile.Substring(0, lp) : "";
 
                 string remoteDir = remoteFile.Substring(0, rp) + "/";
-                // Substring(rp) still starts with the separator. Only '/' is removed, so a name
-                // split on '\\' keeps its leading backslash.
-                string remoteName = remoteFile.Substring(rp).Replace("/", "");
+                // Substring(rp) still starts with the separator, '/' or '\\', which is trimmed.
+                string remoteName = remoteFile.Substring(rp).TrimStart('/', '\\');
                 #endregion
 
 
 
-                // Values are inserted without XML escaping. A name containing '<' or '&' gives a
-                // malformed request.
+                // Values are XML-escaped, so a name containing '<' or '&' stays one value.
                 string reqxml = string.Format(
                     @"<CNC><API>GET_nc_mem_code</API><ConnKey>{0}</ConnKey><Para><FolderPath>{1}</FolderPath><NcName>{2}</NcName></Para><SendId>{3}</SendId></CNC>",
-                    _config.ConnKey,
-                    _getPath(remoteDir),
-                    remoteName,
+                    SecurityElement.Escape(_config.ConnKey),
+                    SecurityElement.Escape(_getPath(remoteDir)),
+                    SecurityElement.Escape(remoteName),
                     _getuid()
                     );
                 string res = new TCPFanuc().GetResponse(reqxml, _config);
@@ -151,8 +150,7 @@ namespace fanuc_cmd
             isLastOperationOk = true;
             try
             {
-                // The file content below is placed raw inside NcCode, so its characters must be
-                // valid XML text.
+                // The file content below is XML-escaped into NcCode.
                 if (!File.Exists(localFile))
                 {
                     throw new Exception("The file " + localFile + " dose not exist");
@@ -172,15 +170,15 @@ namespace fanuc_cmd
                 }
 
                 string remoteDir = remoteFile.Substring(0, rp) + "/";
-                string remoteName = remoteFile.Substring(rp).Replace("/", "");
+                string remoteName = remoteFile.Substring(rp).TrimStart('/', '\\');
 
                 string reqxml = string.Format(
                     @"<CNC><API>UPLOAD_nc_mem</API><ConnKey>{0}</ConnKey><Para><FolderPath>{1}</FolderPath><NcName>{2}</NcName><NcCode>{3}</NcCode></Para><Pwd>{4}</Pwd><SendId>{5}</SendId></CNC>",
-                    _config.ConnKey,
-                    _getPath(remoteDir),
-                    remoteName,
-                    file_content,
-                    _config.Pwd,
+                    SecurityElement.Escape(_config.ConnKey),
+                    SecurityElement.Escape(_getPath(remoteDir)),
+                    SecurityElement.Escape(remoteName),
+                    SecurityElement.Escape(file_content),
+                    SecurityElement.Escape(_config.Pwd),
                     _getuid()
                     );
                 string res = new TCPFanuc().GetResponse(reqxml, _config);
@@ -217,13 +215,13 @@ namespace fanuc_cmd
                     rp = 0;
                 }
                 string remoteDir = deleteFile.Substring(0, rp) + "/";
-                string remoteName = deleteFile.Substring(rp).Replace("/", "");
+                string remoteName = deleteFile.Substring(rp).TrimStart('/', '\\');
                 string reqxml = string.Format(
                     @"<CNC><API>DEL_nc_mem</API><ConnKey>{0}</ConnKey><Para><FolderPath>{1}</FolderPath><NcName>{2}</NcName></Para><Pwd>{3}</Pwd><SendId>{4}</SendId></CNC>",
-                    _config.ConnKey,
-                    _getPath(remoteDir),
-                    remoteName,
-                    _config.Pwd,
+                    SecurityElement.Escape(_config.ConnKey),
+                    SecurityElement.Escape(_getPath(remoteDir)),
+                    SecurityElement.Escape(remoteName),
+                    SecurityElement.Escape(_config.Pwd),
                     _getuid()
                     );
                 string res = new TCPFanuc().GetResponse(reqxml, _config);
@@ -307,8 +305,8 @@ namespace fanuc_cmd
             {
                 String reqxml = string.Format(
              @"<CNC><API>GET_nc_mem_list</API><ConnKey>{0}</ConnKey><Para><FolderPath>{1}</FolderPath></Para><SendId>{2}</SendId></CNC>",
-             _config.ConnKey,
-             _getPath(directory),
+             SecurityElement.Escape(_config.ConnKey),
+             SecurityElement.Escape(_getPath(directory)),
              _getuid()
             );
                 string res = new TCPFanuc().GetResponse(reqxml, _config);
