@@ -6,8 +6,8 @@ using System.Net.Sockets;
 namespace fanuc_cmd
 {
     /// <summary>
-    /// Opens one TCP connection per request. The response is read until the socket has no more data
-    /// available.
+    /// Opens one TCP connection per request. The response is read until its closing </CNC> has
+    /// come or the gateway closes the connection.
     /// </summary>
     public class TCPFanuc
     {
@@ -17,9 +17,8 @@ namespace fanuc_cmd
             NetworkStream stm = tmpTcpClient.GetStream();
             if (stm.CanWrite)
             {
-                // The request is encoded with the system ANSI code page, but the reply is decoded
-                // as UTF-8. Non-ASCII names can differ between the two.
-                byte[] ba = Encoding.Default.GetBytes(msg);
+                // The request is encoded as UTF-8, as the reply is decoded.
+                byte[] ba = Encoding.UTF8.GetBytes(msg);
                 stm.Write(ba, 0, ba.Length);
             }
         }
@@ -29,19 +28,22 @@ namespace fanuc_cmd
             string resultString = string.Empty;
             int apBab = 0;
             byte[] ba = new byte[tmpTcpClient.ReceiveBufferSize];
+            // One decoder for the whole reply keeps a multi-byte character split across reads.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(ba.Length)];
 
             NetworkStream tmpNS = tmpTcpClient.GetStream();
             if (tmpNS.CanRead)
             {
-                // Reading stops as soon as DataAvailable is false, so a reply that arrives in
-                // delayed pieces can be cut short. A multi-byte UTF-8 character split across reads
-                // decodes incorrectly.
+                // Reading goes on until the reply's closing </CNC> has come, so a reply that
+                // arrives in delayed pieces is read whole. The buffer's own length is read, as the
+                // socket's receive buffer can grow meanwhile.
                 do
                 {
-                    apBab = tmpNS.Read(ba, 0, tmpTcpClient.ReceiveBufferSize);
-                    resultString += Encoding.UTF8.GetString(ba, 0, apBab);
+                    apBab = tmpNS.Read(ba, 0, ba.Length);
+                    resultString += new string(chars, 0, decoder.GetChars(ba, 0, apBab, chars, 0));
 
-                } while (tmpNS.DataAvailable);
+                } while (apBab > 0 && !resultString.TrimEnd().EndsWith("</CNC>", StringComparison.Ordinal));
             }
             return resultString;
         }
@@ -59,7 +61,7 @@ namespace fanuc_cmd
             // operation failure.
             IPEndPoint ipp = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(config.IP), config.Port);
 
-            TcpClient tmpTcpClient = new TcpClient();
+            using TcpClient tmpTcpClient = new TcpClient();
             // Connect throws on failure, so the else branch is reached only if Connected is false
             // after a successful Connect.
             tmpTcpClient.Connect(ipp);
@@ -91,7 +93,8 @@ namespace fanuc_cmd
             {
                 IPEndPoint ipp = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(config.IP), config.Port);
                 _tcpClient = new TcpClient();
-                _tcpClient.Connect(ipp);
+                try { _tcpClient.Connect(ipp); }
+                catch (Exception) { _tcpClient.Close(); throw; }
                 _sendMsg = sendMsg;
                 _receiveMsg = receiveMsg;
                 _host = config.Host;
