@@ -49,7 +49,7 @@ namespace fanuc_cmd
             // Only the part of -c after '@' is used, as host:port. -s is collected and ignored.
             OptionSet cmdParser = new OptionSet() {
                 { "a|root=", "default root path", v => defaultRootPath = v },
-                { "t|type=", "runtime device type",v=> type=int.Parse( v) },
+                { "t|type=", "runtime device type", (int v) => type = v },
                 { "c|config=", "{uri}=username:password@ftp.xyz.com:21",v=>connectStr=v },
                 { "s|ssl", "with ssl.",v=>ignorePara.Add(v) },
                 //ftp like functions
