@@ -45,13 +45,12 @@ namespace fanuc_dri_cmd
             if (!string.IsNullOrEmpty(host))
             {
                 // Port falls back to 9701 when there is no colon or the port text is not a number.
-                // Without a colon, IP is left unset.
                 Port = 9701;
                 var tmpPort = Port;
                 string[] hostPort = host.Split(':');
+                IP = hostPort[0].Trim();
                 if (hostPort.Length > 1)
                 {
-                    IP = hostPort[0].Trim();
                     if (int.TryParse(hostPort[1].Trim(), out tmpPort))
                     {
                         Port = tmpPort;
