@@ -41,6 +41,9 @@ namespace tests
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", (string)file["Date"]);
         }
 
+        /// <summary>
+        /// Download and delete by backslash paths; cnc_ftp's tests take the slash paths.
+        /// </summary>
         [Fact]
         public void DownloadsUnderTheRemoteNameUploadsAndDeletes()
         {
@@ -48,7 +51,7 @@ namespace tests
             File.WriteAllText(Path.Combine(dir, "O0002"), "O0002\nM30\n");
 
             var saved = _peers.Path2("fanuc_down", "O0002");
-            Assert.False((bool)Peers.Run("fanuc_dri_cmd.exe", Conn + "-x \"" + saved + ",/UPDOWN/O0002\"")["err"]);
+            Assert.False((bool)Peers.Run("fanuc_dri_cmd.exe", Conn + "-x \"" + saved + ",\\UPDOWN\\O0002\"")["err"]);
             Assert.Equal("O0002\nM30\n", File.ReadAllText(saved));
 
             var local = _peers.Path2("O0003");
@@ -56,8 +59,22 @@ namespace tests
             Assert.False((bool)Peers.Run("fanuc_dri_cmd.exe", Conn + "-u \"" + local + ",/UPDOWN/O0003\"")["err"]);
             Assert.Equal("O0003\nM30\n", File.ReadAllText(Path.Combine(dir, "O0003")));
 
-            Assert.False((bool)Peers.Run("fanuc_dri_cmd.exe", Conn + "-d \"/UPDOWN/O0002\"")["err"]);
+            Assert.False((bool)Peers.Run("fanuc_dri_cmd.exe", Conn + "-d \"\\UPDOWN\\O0002\"")["err"]);
             Assert.False(File.Exists(Path.Combine(dir, "O0002")));
+        }
+
+        [Fact]
+        public void TheControlsFailuresAreErrors()
+        {
+            Memory("FAILS");
+            var local = _peers.Path2("O0004");
+            File.WriteAllText(local, "O0004\nM30\n");
+            Assert.True((bool)Peers.Run("fanuc_dri_cmd.exe", Conn + "-u \"" + local + ",/NO_FOLDER/O0004\"")["err"]);
+
+            var stale = _peers.Path2("fanuc_stale", "O0005");
+            Directory.CreateDirectory(Path.GetDirectoryName(stale));
+            File.WriteAllText(stale, "old copy\n");
+            Assert.True((bool)Peers.Run("fanuc_dri_cmd.exe", Conn + "-x \"" + stale + ",/FAILS/O0005\"")["err"]);
         }
 
         [Theory]

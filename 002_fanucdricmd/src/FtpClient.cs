@@ -51,7 +51,7 @@ namespace fanuc_dri_cmd
                 // name, not the name part of localFile.
                 string destLocalDir = localIndex >= 0 ? localFile.Substring(0, localIndex) + "/" : "";
                 string remoteDir = remoteFile.Substring(0, remoteIndex) + "/";
-                string remoteFilename = remoteFile.Substring(remoteIndex).Replace("/", "");
+                string remoteFilename = remoteFile.Substring(remoteIndex).TrimStart('/', '\\');
                 FocasWrapper.Init(_config.IP, (uint)_config.Port);
                 int conn = FocasWrapper.Connect();
                 // A non-zero return from Connect means connected. Zero is turned into an exception
@@ -63,9 +63,12 @@ namespace fanuc_dri_cmd
                         // Creates the whole folder chain when any part of it is missing.
                         Directory.CreateDirectory(destLocalDir);
                     }
-                    // The return value is not checked here, so isLastOperationOk stays true.
-                    // Callers confirm success by checking that the local file exists.
-                    FocasWrapper.DownloadNC(_getPath(remoteDir) + remoteFilename, destLocalDir + remoteFilename);
+                    // A non-zero return is the control's error code.
+                    int ret = FocasWrapper.DownloadNC(_getPath(remoteDir) + remoteFilename, destLocalDir + remoteFilename);
+                    if (ret != 0)
+                    {
+                        throw new Exception("Cannot download " + remoteFile + ", error " + ret);
+                    }
                 }
                 else
                 {
@@ -124,9 +127,12 @@ namespace fanuc_dri_cmd
                 int conn = FocasWrapper.Connect();
                 if (conn != 0)
                 {
-                    // The return value is not checked, so only a connect failure or an exception
-                    // marks the upload as failed.
-                    FocasWrapper.UploadNC(localFile, _getPath(remoteDir));
+                    // A non-zero return is the control's error code.
+                    int ret = FocasWrapper.UploadNC(localFile, _getPath(remoteDir));
+                    if (ret != 0)
+                    {
+                        throw new Exception("Cannot upload " + localFile + ", error " + ret);
+                    }
                 }
                 else
                 {
@@ -160,14 +166,17 @@ namespace fanuc_dri_cmd
                 if (remoteIndex < 0) { remoteIndex = deleteFile.LastIndexOf("\\"); }
                 if (remoteIndex < 0) { remoteIndex = 0; }
                 var remoteDir = deleteFile.Substring(0, remoteIndex) + "/";
-                var remoteFilename = deleteFile.Substring(remoteIndex).Replace("/", "");
+                var remoteFilename = deleteFile.Substring(remoteIndex).TrimStart('/', '\\');
                 FocasWrapper.Init(_config.IP, (uint)_config.Port);
                 int conn = FocasWrapper.Connect();
                 if (conn != 0)
                 {
-                    // The result of MNCDel is ignored, so a name that does not exist still reports
-                    // success.
-                    FocasWrapper.MNCDel(_getPath(remoteDir) + remoteFilename);
+                    // A non-zero return is the control's error code.
+                    int ret = FocasWrapper.MNCDel(_getPath(remoteDir) + remoteFilename);
+                    if (ret != 0)
+                    {
+                        throw new Exception("Cannot delete " + deleteFile + ", error " + ret);
+                    }
                 }
                 else
                 {

@@ -184,9 +184,8 @@ namespace fanuc_dri_cmd
                         resModel.err = true;
                         resModel.errMessage = client.lastExceptMsg;
                     }
-                    // Catches native download failures that the client cannot see. The check
-                    // passes only when localFile ends in the same name as the remote file, because
-                    // that is the name the client saves under.
+                    // The check passes only when localFile ends in the same name as the remote
+                    // file, because that is the name the client saves under.
                     if (!resModel.err && !File.Exists(req.localFile))
                     {
                         resModel.err = true;
@@ -247,8 +246,6 @@ namespace fanuc_dri_cmd
                 try
                 {
                     FtpClient client = new FtpClient(_config);
-                    // Success here only means no exception was raised. The result of the native
-                    // delete is not reported.
                     client.delete(req.remoteFile);
                     if (!client.isLastOperationOk)
                     {
