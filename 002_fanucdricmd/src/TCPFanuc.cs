@@ -17,9 +17,8 @@ namespace fanuc_dri_cmd
             NetworkStream stream = tmpTcpClient.GetStream();
             if (stream.CanWrite)
             {
-                // Encoding.Default is the system ANSI code page. Replies are decoded as UTF-8 in
-                // receiveMsg.
-                byte[] sendBytes = Encoding.Default.GetBytes(msg);
+                // Sent as UTF-8, as replies are decoded in receiveMsg.
+                byte[] sendBytes = Encoding.UTF8.GetBytes(msg);
                 stream.Write(sendBytes, 0, sendBytes.Length);
             }
         }
@@ -29,19 +28,23 @@ namespace fanuc_dri_cmd
         {
             String recvStr = string.Empty;
             byte[] recvBytes = new byte[tmpTcpClient.ReceiveBufferSize];
+            // One decoder for the whole reply keeps a multi-byte character split across reads.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(recvBytes.Length)];
             int length = 0;
             NetworkStream stream = tmpTcpClient.GetStream();
             if (stream.CanRead)
             {
-                // Keeps reading while bytes are already buffered. There is no length prefix, so
-                // the reply ends wherever the stream falls quiet.
+                // There is no length prefix: reading goes on until the reply's closing </CNC> has
+                // come, so a reply that arrives in delayed pieces is read whole. The buffer's own
+                // length is read, as the socket's receive buffer can grow meanwhile.
                 do
                 {
                     // A return of 0 means the peer closed the connection and adds nothing to the
                     // text.
-                    length = stream.Read(recvBytes, 0, tmpTcpClient.ReceiveBufferSize);
-                    recvStr += Encoding.UTF8.GetString(recvBytes, 0, length);
-                } while (stream.DataAvailable);
+                    length = stream.Read(recvBytes, 0, recvBytes.Length);
+                    recvStr += new string(chars, 0, decoder.GetChars(recvBytes, 0, length, chars, 0));
+                } while (length > 0 && !recvStr.TrimEnd().EndsWith("</CNC>", StringComparison.Ordinal));
             }
             return recvStr;
         }
@@ -62,7 +65,7 @@ namespace fanuc_dri_cmd
         {
             // IP must be a numeric address. IPAddress.Parse throws on a host name or on a null IP.
             IPEndPoint point = new IPEndPoint(IPAddress.Parse(config.IP), config.Port);
-            TcpClient tcp = new TcpClient();
+            using TcpClient tcp = new TcpClient();
             string resp = "";
             tcp.Connect(point);
             if (tcp.Connected)
@@ -93,7 +96,8 @@ namespace fanuc_dri_cmd
             {
                 IPEndPoint point = new IPEndPoint(IPAddress.Parse(config.IP), config.Port);
                 _tcpClient = new TcpClient();
-                _tcpClient.Connect(point);
+                try { _tcpClient.Connect(point); }
+                catch (Exception) { _tcpClient.Close(); throw; }
                 _sendMsg = sendMsg;
                 _receiveMsg = receiveMsg;
                 _host = config.Host;
