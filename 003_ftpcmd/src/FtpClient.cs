@@ -172,8 +172,9 @@ namespace ftp_cmd
                 ftpRequest.Timeout = _requestTimeout;
                 ftpRequest.EnableSsl = _useSSL;
                 // The local file is opened first, so a missing one fails before the server is asked
-                // to store anything. Bytes are read from the start until Read returns 0.
-                FileStream localFileStream = new FileStream(localFile, FileMode.Open);
+                // to store anything, and closed however the transfer ends. Bytes are read from the
+                // start until Read returns 0.
+                using FileStream localFileStream = new FileStream(localFile, FileMode.Open);
                 // For an upload, the response is never read. Closing ftpStream is what completes
                 // the transfer.
                 ftpStream = ftpRequest.GetRequestStream();
