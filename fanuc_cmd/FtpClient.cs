@@ -122,13 +122,13 @@ namespace fanuc_cmd
                 XmlDocument xd = new XmlDocument();
                 xd.LoadXml(res);
                 _assertResponseOk(xd);
-                var res2 = xd.SelectNodes("CNC/NcCode");
+                var codeNodes = xd.SelectNodes("CNC/NcCode");
                 // Without an NcCode element, the whole raw response XML is written to the local
                 // file.
                 string file_content = res;
-                if (res2.Count > 0)
+                if (codeNodes.Count > 0)
                 {
-                    file_content = res2.Item(0).InnerText;
+                    file_content = codeNodes.Item(0).InnerText;
                 }
                 if (localDir.Length > 0)
                 {

@@ -61,14 +61,14 @@ namespace fanuc_cmd
                 try
                 {
                     FtpClient client = new FtpClient(_config);
-                    var l = client.directoryListDetailed(req.directory);
+                    var list = client.directoryListDetailed(req.directory);
                     // An empty listing is a success with empty arrays. Only the client flag marks
                     // an error.
-                    if (client.isLastOperationOk && l != null)
+                    if (client.isLastOperationOk && list != null)
                     {
                         List<string> direcList = new List<string>();
                         List<string> fileList = new List<string>();
-                        foreach (var item in l)
+                        foreach (var item in list)
                         {
                             if (item.beDir)
                             {
@@ -81,7 +81,7 @@ namespace fanuc_cmd
                         }
                         res.direcList = direcList.ToArray();
                         res.fileList = fileList.ToArray();
-                        res.rawData = l.ToArray();
+                        res.rawData = list.ToArray();
                     }
                     else
                     {

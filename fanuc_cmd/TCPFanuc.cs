@@ -26,7 +26,7 @@ namespace fanuc_cmd
         private string receiveMsg(TcpClient tmpTcpClient)
         {
             string resultString = string.Empty;
-            int apBab = 0;
+            int bytesRead = 0;
             byte[] ba = new byte[tmpTcpClient.ReceiveBufferSize];
             // One decoder for the whole reply keeps a multi-byte character split across reads.
             Decoder decoder = Encoding.UTF8.GetDecoder();
@@ -40,10 +40,10 @@ namespace fanuc_cmd
                 // socket's receive buffer can grow meanwhile.
                 do
                 {
-                    apBab = tmpNS.Read(ba, 0, ba.Length);
-                    resultString += new string(chars, 0, decoder.GetChars(ba, 0, apBab, chars, 0));
+                    bytesRead = tmpNS.Read(ba, 0, ba.Length);
+                    resultString += new string(chars, 0, decoder.GetChars(ba, 0, bytesRead, chars, 0));
 
-                } while (apBab > 0 && !resultString.TrimEnd().EndsWith("</CNC>", StringComparison.Ordinal));
+                } while (bytesRead > 0 && !resultString.TrimEnd().EndsWith("</CNC>", StringComparison.Ordinal));
             }
             return resultString;
         }

@@ -280,11 +280,11 @@ namespace fanuc_dri_cmd
                 {
                     // A count of zero or less leaves the loop unrun and returns an empty list with
                     // success.
-                    int tmp = FocasWrapper.ListNCProgram(_getPath(directory));
+                    int count = FocasWrapper.ListNCProgram(_getPath(directory));
                     // One buffer is reused for every field. Each ToString call takes a copy before
                     // the next native call overwrites the buffer.
                     StringBuilder buff = new StringBuilder(255);
-                    for (int i = 0; i < tmp; ++i)
+                    for (int i = 0; i < count; ++i)
                     {
                         FocasWrapper.MNCTime(i, buff, buff.Capacity);
                         string time = buff.ToString();
@@ -298,15 +298,14 @@ namespace fanuc_dri_cmd
                         long prog_size_long = 0;
                         // A size that does not parse becomes 0 and does not fail the listing.
                         long.TryParse(prog_size, out prog_size_long);
-                        LxDirInfo tmpD = new LxDirInfo()
+                        res.Add(new LxDirInfo()
                         {
                             FileOrDirName = prog_name,
                             FileSize = prog_size_long,
                             Date = time,
                             Remark = prog_remark,
                             beDir = isdir
-                        };
-                        res.Add(tmpD);
+                        });
                     }
                 }
                 else

@@ -100,12 +100,12 @@ namespace ftp_cmd
                             {
                                 // Lines are trimmed, and blank ones are dropped, including the
                                 // trailing empty element produced by the "|" split.
-                                var ot = listDetail[i].Trim();
-                                if (ot.Length == 0)
+                                var line = listDetail[i].Trim();
+                                if (line.Length == 0)
                                 { continue; }
                                 // The parser is called on every non-blank line, and each parsed
                                 // line ends up in exactly one of the two name lists.
-                                var dirInfo = _dirParser.Parse(ot);
+                                var dirInfo = _dirParser.Parse(line);
                                 if (dirInfo.beDir)
                                 {
                                     direcList.Add(dirInfo.FileOrDirName);
