@@ -21,7 +21,7 @@ namespace fanuc_cmd
 
         public async Task<BaseResponse> createDir(DirRequest req)
         {
-            var task = Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 BaseResponse res = new BaseResponse();
                 FtpClient client = new FtpClient(_config);
@@ -33,12 +33,11 @@ namespace fanuc_cmd
                 }
                 return res;
             }).ConfigureAwait(false);
-            return await task;
         }
 
         public async Task<BaseResponse> deleteDir(DirRequest req)
         {
-            var task = Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 BaseResponse res = new BaseResponse();
                 FtpClient client = new FtpClient(_config);
@@ -50,12 +49,11 @@ namespace fanuc_cmd
                 }
                 return res;
             }).ConfigureAwait(false);
-            return await task;
         }
 
         public async Task<fileOrDirListResp> fileOrDirList(DirRequest req)
         {
-            var task = Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 fileOrDirListResp res = new fileOrDirListResp();
                 try
@@ -99,12 +97,11 @@ namespace fanuc_cmd
                 }
                 return res;
             }).ConfigureAwait(false);
-            return await task;
         }
 
         public async Task<BaseResponse> uploadFile(UpDownRequest req)
         {
-            var task = Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 BaseResponse res = new BaseResponse();
                 try
@@ -133,12 +130,11 @@ namespace fanuc_cmd
                 }
                 return res;
             }).ConfigureAwait(false);
-            return await task;
         }
 
         public async Task<BaseResponse> downloadFile(UpDownRequest req)
         {
-            var task = Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 BaseResponse res = new BaseResponse();
                 try
@@ -166,12 +162,11 @@ namespace fanuc_cmd
                 }
                 return res;
             }).ConfigureAwait(false);
-            return await task;
         }
 
         public async Task<BaseResponse> rename(RenameRequest req)
         {
-            var task = Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 BaseResponse res = new BaseResponse();
                 try
@@ -192,12 +187,11 @@ namespace fanuc_cmd
                 }
                 return res;
             }).ConfigureAwait(false);
-            return await task;
         }
 
         public async Task<BaseResponse> deleteFile(DelFileRequese req)
         {
-            var task = Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 BaseResponse res = new BaseResponse();
                 try
@@ -218,7 +212,6 @@ namespace fanuc_cmd
                 }
                 return res;
             }).ConfigureAwait(false);
-            return await task;
         }
 
     }

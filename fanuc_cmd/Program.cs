@@ -154,10 +154,7 @@ namespace fanuc_cmd
                         if (req.trySetConn(config))
                         {
                             req.directory = para;
-                            var task = clientApi.createDir(req);
-                            task.Wait();
-                            var res = task.Result;
-                            Util.ConsoleWrite(jser.Serialize(res));
+                            Util.ConsoleWrite(jser.Serialize(clientApi.createDir(req).Result));
                         }
                         else
                         {
@@ -171,10 +168,7 @@ namespace fanuc_cmd
                         if (req.trySetConn(config))
                         {
                             req.directory = para;
-                            var task = clientApi.deleteDir(req);
-                            task.Wait();
-                            var res = task.Result;
-                            Util.ConsoleWrite(jser.Serialize(res));
+                            Util.ConsoleWrite(jser.Serialize(clientApi.deleteDir(req).Result));
                         }
                         else
                         {
@@ -188,10 +182,7 @@ namespace fanuc_cmd
                         if (req.trySetConn(config))
                         {
                             req.directory = para;
-                            var task = clientApi.fileOrDirList(req);
-                            task.Wait();
-                            var res = task.Result;
-                            Util.ConsoleWrite(jser.Serialize(res));
+                            Util.ConsoleWrite(jser.Serialize(clientApi.fileOrDirList(req).Result));
                         }
                         else
                         {
@@ -219,10 +210,7 @@ namespace fanuc_cmd
                                 // download.
                                 req.localFile = fps[0].Trim();
                                 req.remoteFile = fps[1].Trim();
-                                var task = clientApi.uploadFile(req);
-                                task.Wait();
-                                var res = task.Result;
-                                Util.ConsoleWrite(jser.Serialize(res));
+                                Util.ConsoleWrite(jser.Serialize(clientApi.uploadFile(req).Result));
                             }
                             else
                             {
@@ -247,10 +235,7 @@ namespace fanuc_cmd
                             {
                                 req.localFile = fps[0].Trim();
                                 req.remoteFile = fps[1].Trim();
-                                var task = clientApi.downloadFile(req);
-                                task.Wait();
-                                var res = task.Result;
-                                Util.ConsoleWrite(jser.Serialize(res));
+                                Util.ConsoleWrite(jser.Serialize(clientApi.downloadFile(req).Result));
                             }
                             else
                             {
@@ -275,10 +260,7 @@ namespace fanuc_cmd
                             {
                                 req.oldName = fps[0].Trim();
                                 req.newName = fps[1].Trim();
-                                var task = clientApi.rename(req);
-                                task.Wait();
-                                var res = task.Result;
-                                Util.ConsoleWrite(jser.Serialize(res));
+                                Util.ConsoleWrite(jser.Serialize(clientApi.rename(req).Result));
                             }
                             else
                             {
@@ -293,10 +275,7 @@ namespace fanuc_cmd
                         if (req.trySetConn(config))
                         {
                             req.remoteFile = para;
-                            var task = clientApi.deleteFile(req);
-                            task.Wait();
-                            var res = task.Result;
-                            Util.ConsoleWrite(jser.Serialize(res));
+                            Util.ConsoleWrite(jser.Serialize(clientApi.deleteFile(req).Result));
                         }
                         else
                         {

@@ -50,8 +50,7 @@ namespace fanuc_cmd
 
         public TCPFanucInstance NewInstance(FanucConfig config)
         {
-            var ins = new TCPFanucInstance(sendMsg, receiveMsg, config);
-            return ins;
+            return new TCPFanucInstance(sendMsg, receiveMsg, config);
         }
 
         public string GetResponse(string reqxml, FanucConfig config)

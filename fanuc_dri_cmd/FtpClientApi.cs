@@ -27,7 +27,7 @@ namespace fanuc_dri_cmd
         {
             // Runs the blocking native call on a pool thread. ConfigureAwait(false) keeps the
             // continuation off the caller's UI context.
-            var res = await Task.Factory.StartNew<BaseResponse>(() =>
+            return await Task.Factory.StartNew<BaseResponse>(() =>
             {
                 BaseResponse resModel = new BaseResponse();
                 FtpClient client = new FtpClient(_config);
@@ -42,7 +42,6 @@ namespace fanuc_dri_cmd
                 return resModel;
             })
             .ConfigureAwait(false);
-            return res;
         }
 
         /// <summary>
@@ -51,7 +50,7 @@ namespace fanuc_dri_cmd
         /// </summary>
         public async Task<BaseResponse> deleteDir(DirRequest req)
         {
-            var res = await Task.Factory.StartNew<BaseResponse>(() =>
+            return await Task.Factory.StartNew<BaseResponse>(() =>
             {
                 BaseResponse resModel = new BaseResponse();
                 FtpClient client = new FtpClient(_config);
@@ -64,7 +63,6 @@ namespace fanuc_dri_cmd
                 return resModel;
             })
             .ConfigureAwait(false);
-            return res;
         }
 
         /// <summary>
@@ -72,7 +70,7 @@ namespace fanuc_dri_cmd
         /// </summary>
         public async Task<fileOrDirListResp> fileOrDirList(DirRequest req)
         {
-            var res = await Task.Factory.StartNew<fileOrDirListResp>(() =>
+            return await Task.Factory.StartNew<fileOrDirListResp>(() =>
             {
                 fileOrDirListResp resModel = new fileOrDirListResp();
                 try
@@ -120,7 +118,6 @@ namespace fanuc_dri_cmd
                 }
                 return resModel;
             }).ConfigureAwait(false);
-            return res;
         }
 
         /// <summary>
@@ -130,7 +127,7 @@ namespace fanuc_dri_cmd
         public async Task<BaseResponse> uploadFile(UpDownRequest req)
         {
 
-            var res = await Task.Factory.StartNew<BaseResponse>(() =>
+            return await Task.Factory.StartNew<BaseResponse>(() =>
             {
                 BaseResponse resModel = new BaseResponse();
 
@@ -163,7 +160,6 @@ namespace fanuc_dri_cmd
                 return resModel;
             })
             .ConfigureAwait(false);
-            return res;
         }
 
         /// <summary>
@@ -172,7 +168,7 @@ namespace fanuc_dri_cmd
         /// </summary>
         public async Task<BaseResponse> downloadFile(UpDownRequest req)
         {
-            var res = await Task.Factory.StartNew<BaseResponse>(() =>
+            return await Task.Factory.StartNew<BaseResponse>(() =>
             {
                 BaseResponse resModel = new BaseResponse();
                 try
@@ -200,7 +196,6 @@ namespace fanuc_dri_cmd
                 }
                 return resModel;
             }).ConfigureAwait(false);
-            return res;
         }
 
         /// <summary>
@@ -209,7 +204,7 @@ namespace fanuc_dri_cmd
         /// </summary>
         public async Task<BaseResponse> rename(RenameRequest req)
         {
-            var res = await Task.Factory.StartNew<BaseResponse>(() =>
+            return await Task.Factory.StartNew<BaseResponse>(() =>
             {
                 BaseResponse resModel = new BaseResponse();
                 try
@@ -232,7 +227,6 @@ namespace fanuc_dri_cmd
                 return resModel;
             })
             .ConfigureAwait(false);
-            return res;
         }
 
         /// <summary>
@@ -240,7 +234,7 @@ namespace fanuc_dri_cmd
         /// </summary>
         public async Task<BaseResponse> deleteFile(DelFileRequese req)
         {
-            var res = await Task.Factory.StartNew<BaseResponse>(() =>
+            return await Task.Factory.StartNew<BaseResponse>(() =>
             {
                 BaseResponse resModel = new BaseResponse();
                 try
@@ -262,7 +256,6 @@ namespace fanuc_dri_cmd
                 return resModel;
             })
             .ConfigureAwait(false);
-            return res;
         }
     }
 }

@@ -454,11 +454,9 @@ namespace ftp_cmd
                 }
             }
             catch (Exception ex) { isLastOperationOk = false; lastExceptMsg = ex.ToString(); WaLogger.Instance.Error(ex.ToString()); }
-            string[] downloadFiles;
             // Failure, or an empty listing, returns { "" } rather than null or an empty array.
             // Callers should skip blank entries and check isLastOperationOk.
-            downloadFiles = new string[] { "" };
-            return downloadFiles;
+            return new string[] { "" };
         }
         /// <param name="directory"></param>
         /// <returns></returns>
@@ -503,9 +501,7 @@ namespace ftp_cmd
                 }
             }
             catch (Exception ex) { isLastOperationOk = false; lastExceptMsg = ex.ToString(); WaLogger.Instance.Error(ex.ToString()); }
-            string[] downloadFiles;
-            downloadFiles = new string[] { "" };
-            return downloadFiles;
+            return new string[] { "" };
         }
 
         /// <summary>
