@@ -38,23 +38,23 @@ namespace cnc_ftp
         private MetroButton NewSite;
         private MetroButton RenameSite;
         private GroupBox groupBox2;
-        private MetroButton metroButton4;
-        private MetroButton metroButton5;
-        private MetroButton metroButton6;
-        private MetroTile metroTile1;
+        private MetroButton CancelChanges;
+        private MetroButton ConnectSite;
+        private MetroButton SaveSites;
+        private MetroTile ProtocolTile;
         private MetroComboBox Protocol;
-        private MetroTile metroTile2;
+        private MetroTile HostTile;
         private MetroTextBox User;
-        private MetroTile metroTile4;
+        private MetroTile UserTile;
         private Label label1;
         private MetroTextBox Port;
-        private MetroTile metroTile3;
+        private MetroTile PortTile;
         private MetroTextBox Host;
         private MetroTextBox Password;
-        private MetroTile metroTile5;
+        private MetroTile PasswordTile;
         private ColumnHeader SiteName;
         private MetroTextBox RootPath;
-        private MetroTile metroTile6;
+        private MetroTile RootPathTile;
 
         public SiteManager(Action<FtpClientConf> connect)
         {
@@ -308,11 +308,11 @@ namespace cnc_ftp
 
                         User.Visible = true;
                         Password.Visible = true;
-                        metroTile4.Visible = true;
-                        metroTile5.Visible = true;
+                        UserTile.Visible = true;
+                        PasswordTile.Visible = true;
 
                         RootPath.Visible = false;
-                        metroTile6.Visible = false;
+                        RootPathTile.Visible = false;
                     }
                     else if (info.ConnectMode == FtpConnectInfo.Protocol.RT_Fanuc ||
                              info.ConnectMode == FtpConnectInfo.Protocol.RT_Mitsubishi ||
@@ -328,11 +328,11 @@ namespace cnc_ftp
 
                         User.Visible = false;
                         Password.Visible = false;
-                        metroTile4.Visible = false;
-                        metroTile5.Visible = false;
+                        UserTile.Visible = false;
+                        PasswordTile.Visible = false;
 
                         RootPath.Visible = true;
-                        metroTile6.Visible = true;
+                        RootPathTile.Visible = true;
                     }
                 }
                 else
@@ -527,7 +527,7 @@ namespace cnc_ftp
         /// closes the form on success. Close is also called here, so the form closes even when
         /// saving fails.
         /// </summary>
-        private void metroButton5_Click(object sender, EventArgs e)
+        private void ConnectSite_Click(object sender, EventArgs e)
         {
             if (SiteList.SelectedItems.Count > 0)
             {
@@ -540,7 +540,7 @@ namespace cnc_ftp
                     if (_connect != null)
                     {
                         _connect(info.ToFtpClientConf());
-                        metroButton6_Click(null, null);
+                        SaveSites_Click(null, null);
                         this.Close();
                     }
                 }
@@ -552,7 +552,7 @@ namespace cnc_ftp
         /// the passwords encrypted in a copy of the list. The form closes only after a successful
         /// write. On failure the error is logged and the dialog stays open.
         /// </summary>
-        private void metroButton6_Click(object sender, EventArgs e)
+        private void SaveSites_Click(object sender, EventArgs e)
         {
             try
             {
@@ -573,7 +573,7 @@ namespace cnc_ftp
         /// <summary>
         /// Closes without writing. Edits stay in _myConnects only and are not on disk.
         /// </summary>
-        private void metroButton4_Click(object sender, EventArgs e)
+        private void CancelChanges_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -597,21 +597,21 @@ namespace cnc_ftp
             this.RenameSite = new MetroButton();
             this.groupBox2 = new GroupBox();
             this.RootPath = new MetroTextBox();
-            this.metroTile6 = new MetroTile();
+            this.RootPathTile = new MetroTile();
             this.Password = new MetroTextBox();
-            this.metroTile5 = new MetroTile();
+            this.PasswordTile = new MetroTile();
             this.User = new MetroTextBox();
-            this.metroTile4 = new MetroTile();
+            this.UserTile = new MetroTile();
             this.label1 = new Label();
             this.Port = new MetroTextBox();
-            this.metroTile3 = new MetroTile();
+            this.PortTile = new MetroTile();
             this.Host = new MetroTextBox();
-            this.metroTile2 = new MetroTile();
+            this.HostTile = new MetroTile();
             this.Protocol = new MetroComboBox();
-            this.metroTile1 = new MetroTile();
-            this.metroButton4 = new MetroButton();
-            this.metroButton5 = new MetroButton();
-            this.metroButton6 = new MetroButton();
+            this.ProtocolTile = new MetroTile();
+            this.CancelChanges = new MetroButton();
+            this.ConnectSite = new MetroButton();
+            this.SaveSites = new MetroButton();
             this.groupBox1.SuspendLayout();
             this.groupBox2.SuspendLayout();
             this.SuspendLayout();
@@ -680,18 +680,18 @@ namespace cnc_ftp
             // groupBox2
             // 
             this.groupBox2.Controls.Add(this.RootPath);
-            this.groupBox2.Controls.Add(this.metroTile6);
+            this.groupBox2.Controls.Add(this.RootPathTile);
             this.groupBox2.Controls.Add(this.Password);
-            this.groupBox2.Controls.Add(this.metroTile5);
+            this.groupBox2.Controls.Add(this.PasswordTile);
             this.groupBox2.Controls.Add(this.User);
-            this.groupBox2.Controls.Add(this.metroTile4);
+            this.groupBox2.Controls.Add(this.UserTile);
             this.groupBox2.Controls.Add(this.label1);
             this.groupBox2.Controls.Add(this.Port);
-            this.groupBox2.Controls.Add(this.metroTile3);
+            this.groupBox2.Controls.Add(this.PortTile);
             this.groupBox2.Controls.Add(this.Host);
-            this.groupBox2.Controls.Add(this.metroTile2);
+            this.groupBox2.Controls.Add(this.HostTile);
             this.groupBox2.Controls.Add(this.Protocol);
-            this.groupBox2.Controls.Add(this.metroTile1);
+            this.groupBox2.Controls.Add(this.ProtocolTile);
             this.groupBox2.Location = new Point(398, 63);
             this.groupBox2.Name = "groupBox2";
             this.groupBox2.Size = new Size(403, 312);
@@ -714,17 +714,17 @@ namespace cnc_ftp
             this.RootPath.Visible = false;
             this.RootPath.Leave += new EventHandler(this.RootPath_Leave);
             // 
-            // metroTile6
+            // RootPathTile
             // 
-            this.metroTile6.ActiveControl = null;
-            this.metroTile6.Location = new Point(8, 266);
-            this.metroTile6.Name = "metroTile6";
-            this.metroTile6.Size = new Size(83, 27);
-            this.metroTile6.TabIndex = 11;
-            this.metroTile6.Text = "Root Path";
-            this.metroTile6.TextAlign = ContentAlignment.MiddleCenter;
-            this.metroTile6.UseSelectable = true;
-            this.metroTile6.Visible = false;
+            this.RootPathTile.ActiveControl = null;
+            this.RootPathTile.Location = new Point(8, 266);
+            this.RootPathTile.Name = "RootPathTile";
+            this.RootPathTile.Size = new Size(83, 27);
+            this.RootPathTile.TabIndex = 11;
+            this.RootPathTile.Text = "Root Path";
+            this.RootPathTile.TextAlign = ContentAlignment.MiddleCenter;
+            this.RootPathTile.UseSelectable = true;
+            this.RootPathTile.Visible = false;
             // 
             // Password
             // 
@@ -740,16 +740,16 @@ namespace cnc_ftp
             this.Password.UseSelectable = true;
             this.Password.Leave += new EventHandler(this.Password_Leave);
             // 
-            // metroTile5
+            // PasswordTile
             // 
-            this.metroTile5.ActiveControl = null;
-            this.metroTile5.Location = new Point(7, 226);
-            this.metroTile5.Name = "metroTile5";
-            this.metroTile5.Size = new Size(83, 27);
-            this.metroTile5.TabIndex = 9;
-            this.metroTile5.Text = "Password";
-            this.metroTile5.TextAlign = ContentAlignment.MiddleCenter;
-            this.metroTile5.UseSelectable = true;
+            this.PasswordTile.ActiveControl = null;
+            this.PasswordTile.Location = new Point(7, 226);
+            this.PasswordTile.Name = "PasswordTile";
+            this.PasswordTile.Size = new Size(83, 27);
+            this.PasswordTile.TabIndex = 9;
+            this.PasswordTile.Text = "Password";
+            this.PasswordTile.TextAlign = ContentAlignment.MiddleCenter;
+            this.PasswordTile.UseSelectable = true;
             // 
             // User
             // 
@@ -765,16 +765,16 @@ namespace cnc_ftp
             this.User.UseSelectable = true;
             this.User.Leave += new EventHandler(this.User_Leave);
             // 
-            // metroTile4
+            // UserTile
             // 
-            this.metroTile4.ActiveControl = null;
-            this.metroTile4.Location = new Point(7, 184);
-            this.metroTile4.Name = "metroTile4";
-            this.metroTile4.Size = new Size(83, 27);
-            this.metroTile4.TabIndex = 7;
-            this.metroTile4.Text = "User";
-            this.metroTile4.TextAlign = ContentAlignment.MiddleCenter;
-            this.metroTile4.UseSelectable = true;
+            this.UserTile.ActiveControl = null;
+            this.UserTile.Location = new Point(7, 184);
+            this.UserTile.Name = "UserTile";
+            this.UserTile.Size = new Size(83, 27);
+            this.UserTile.TabIndex = 7;
+            this.UserTile.Text = "User";
+            this.UserTile.TextAlign = ContentAlignment.MiddleCenter;
+            this.UserTile.UseSelectable = true;
             // 
             // label1
             // 
@@ -799,16 +799,16 @@ namespace cnc_ftp
             this.Port.UseSelectable = true;
             this.Port.Leave += new EventHandler(this.Port_Leave);
             // 
-            // metroTile3
+            // PortTile
             // 
-            this.metroTile3.ActiveControl = null;
-            this.metroTile3.Location = new Point(7, 116);
-            this.metroTile3.Name = "metroTile3";
-            this.metroTile3.Size = new Size(83, 27);
-            this.metroTile3.TabIndex = 4;
-            this.metroTile3.Text = "Port";
-            this.metroTile3.TextAlign = ContentAlignment.MiddleCenter;
-            this.metroTile3.UseSelectable = true;
+            this.PortTile.ActiveControl = null;
+            this.PortTile.Location = new Point(7, 116);
+            this.PortTile.Name = "PortTile";
+            this.PortTile.Size = new Size(83, 27);
+            this.PortTile.TabIndex = 4;
+            this.PortTile.Text = "Port";
+            this.PortTile.TextAlign = ContentAlignment.MiddleCenter;
+            this.PortTile.UseSelectable = true;
             // 
             // Host
             // 
@@ -825,16 +825,16 @@ namespace cnc_ftp
             this.Host.UseSelectable = true;
             this.Host.Leave += new EventHandler(this.Host_Leave);
             // 
-            // metroTile2
+            // HostTile
             // 
-            this.metroTile2.ActiveControl = null;
-            this.metroTile2.Location = new Point(7, 68);
-            this.metroTile2.Name = "metroTile2";
-            this.metroTile2.Size = new Size(83, 27);
-            this.metroTile2.TabIndex = 2;
-            this.metroTile2.Text = "Host";
-            this.metroTile2.TextAlign = ContentAlignment.MiddleCenter;
-            this.metroTile2.UseSelectable = true;
+            this.HostTile.ActiveControl = null;
+            this.HostTile.Location = new Point(7, 68);
+            this.HostTile.Name = "HostTile";
+            this.HostTile.Size = new Size(83, 27);
+            this.HostTile.TabIndex = 2;
+            this.HostTile.Text = "Host";
+            this.HostTile.TextAlign = ContentAlignment.MiddleCenter;
+            this.HostTile.UseSelectable = true;
             // 
             // Protocol
             // 
@@ -856,56 +856,56 @@ namespace cnc_ftp
             this.Protocol.UseSelectable = true;
             this.Protocol.SelectedIndexChanged += new EventHandler(this.Protocol_SelectedIndexChanged);
             // 
-            // metroTile1
+            // ProtocolTile
             // 
-            this.metroTile1.ActiveControl = null;
-            this.metroTile1.Location = new Point(7, 22);
-            this.metroTile1.Name = "metroTile1";
-            this.metroTile1.Size = new Size(83, 27);
-            this.metroTile1.TabIndex = 0;
-            this.metroTile1.Text = "Protocol";
-            this.metroTile1.TextAlign = ContentAlignment.MiddleCenter;
-            this.metroTile1.UseSelectable = true;
+            this.ProtocolTile.ActiveControl = null;
+            this.ProtocolTile.Location = new Point(7, 22);
+            this.ProtocolTile.Name = "ProtocolTile";
+            this.ProtocolTile.Size = new Size(83, 27);
+            this.ProtocolTile.TabIndex = 0;
+            this.ProtocolTile.Text = "Protocol";
+            this.ProtocolTile.TextAlign = ContentAlignment.MiddleCenter;
+            this.ProtocolTile.UseSelectable = true;
             // 
-            // metroButton4
+            // CancelChanges
             // 
-            this.metroButton4.Location = new Point(679, 390);
-            this.metroButton4.Name = "metroButton4";
-            this.metroButton4.Size = new Size(106, 46);
-            this.metroButton4.TabIndex = 6;
-            this.metroButton4.Text = "Cancel";
-            this.metroButton4.UseSelectable = true;
-            this.metroButton4.Click += new EventHandler(this.metroButton4_Click);
+            this.CancelChanges.Location = new Point(679, 390);
+            this.CancelChanges.Name = "CancelChanges";
+            this.CancelChanges.Size = new Size(106, 46);
+            this.CancelChanges.TabIndex = 6;
+            this.CancelChanges.Text = "Cancel";
+            this.CancelChanges.UseSelectable = true;
+            this.CancelChanges.Click += new EventHandler(this.CancelChanges_Click);
             // 
-            // metroButton5
+            // ConnectSite
             // 
-            this.metroButton5.Location = new Point(442, 390);
-            this.metroButton5.Name = "metroButton5";
-            this.metroButton5.Size = new Size(106, 46);
-            this.metroButton5.TabIndex = 4;
-            this.metroButton5.Text = "Connect";
-            this.metroButton5.UseSelectable = true;
-            this.metroButton5.Click += new EventHandler(this.metroButton5_Click);
+            this.ConnectSite.Location = new Point(442, 390);
+            this.ConnectSite.Name = "ConnectSite";
+            this.ConnectSite.Size = new Size(106, 46);
+            this.ConnectSite.TabIndex = 4;
+            this.ConnectSite.Text = "Connect";
+            this.ConnectSite.UseSelectable = true;
+            this.ConnectSite.Click += new EventHandler(this.ConnectSite_Click);
             // 
-            // metroButton6
+            // SaveSites
             // 
-            this.metroButton6.Location = new Point(561, 390);
-            this.metroButton6.Name = "metroButton6";
-            this.metroButton6.Size = new Size(106, 46);
-            this.metroButton6.TabIndex = 5;
-            this.metroButton6.Text = "Save";
-            this.metroButton6.UseSelectable = true;
-            this.metroButton6.Click += new EventHandler(this.metroButton6_Click);
+            this.SaveSites.Location = new Point(561, 390);
+            this.SaveSites.Name = "SaveSites";
+            this.SaveSites.Size = new Size(106, 46);
+            this.SaveSites.TabIndex = 5;
+            this.SaveSites.Text = "Save";
+            this.SaveSites.UseSelectable = true;
+            this.SaveSites.Click += new EventHandler(this.SaveSites_Click);
             // 
             // SiteManager
             // 
             this.AutoScaleDimensions = new SizeF(6F, 12F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(800, 450);
-            this.Controls.Add(this.metroButton4);
+            this.Controls.Add(this.CancelChanges);
             this.Controls.Add(this.groupBox2);
-            this.Controls.Add(this.metroButton5);
-            this.Controls.Add(this.metroButton6);
+            this.Controls.Add(this.ConnectSite);
+            this.Controls.Add(this.SaveSites);
             this.Controls.Add(this.groupBox1);
             this.Name = "SiteManager";
             this.Text = "Site Management";

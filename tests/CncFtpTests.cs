@@ -169,7 +169,7 @@ namespace tests
                 Assert.Equal(@"TNC:\demo\", sites[1].RootPath);
                 Assert.Equal(@"TNC:\demo\", Field<TextBox>(manager, "RootPath").Text);
 
-                Click(manager, "metroButton5_Click");
+                Click(manager, "ConnectSite_Click");
             }
             Assert.Equal("127.0.0.1:21", handedOn.host);
             Assert.Equal((int)FtpConnectInfo.Protocol.RT_Heidenhain_iTNC530, handedOn.protocol);
