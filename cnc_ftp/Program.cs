@@ -6,9 +6,9 @@ namespace cnc_ftp
 {
     static class Program
     {
-        private static Form1 _from;
+        private static Form1 _form;
 
-        public static Form1 GetForm { get { return _from; } }
+        public static Form1 GetForm { get { return _form; } }
 
         /// <summary>
         /// The main entry point for the application.
@@ -29,7 +29,7 @@ namespace cnc_ftp
                 FTPService.Instance.Start(args[0]);
             }
 
-            Application.Run(_from = new Form1());
+            Application.Run(_form = new Form1());
         }
     }
 }

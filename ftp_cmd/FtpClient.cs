@@ -61,7 +61,7 @@ namespace ftp_cmd
             _useSSL = useSSL;
         }
         /// <summary>
-        /// 是否fu打印
+        /// 是否打印调试信息
         /// </summary>
         /// <returns></returns>
         private bool _debug()
